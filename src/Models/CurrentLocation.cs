@@ -1,0 +1,11 @@
+using SQLite;
+
+namespace ralmemex.Models
+{
+    public class CurrentLocation
+    {
+        public double CurrentLat { get; set; }
+        public double CurrentLng { get; set; }
+        public double CurrentAlt { get; set; }
+    }
+}
