@@ -5,13 +5,13 @@ using ralmemex.Models;
 
 namespace ralmemex.Services
 {
-    public class LocalService
+    public partial class LocalService
     {
-        readonly SQLiteAsyncConnection _db;
+        readonly SQLiteAsyncConnection _asyncDb;
 
         public LocalService(SQLiteAsyncConnection db)
         {
-            _db = db;
+            _asyncDb = db;
         }
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace ralmemex.Services
         /// </summary>
         public async Task<BookingAttachments> GetAttachment(int id)
         {
-            var attachment = await _db.FindAsync<BookingAttachments>(i => i.Id == id);
+            var attachment = await _asyncDb.FindAsync<BookingAttachments>(i => i.Id == id);
             return attachment;
         }
 

@@ -2,14 +2,17 @@ using ralmemex.Models;
 using SQLite;
 namespace ralmemex.Services
 {
-    public class LocalService
+    public partial class LocalService
     {
         private readonly SQLiteConnection _db;
 
-        public LocalService()
+        public LocalService() : this(new SQLiteAsyncConnection(Constants.DatabasePath))
         {
             _ = Constants.DatabasePath;
             _db = new SQLiteConnection(Constants.DatabasePath);
+            _db.CreateTables(CreateFlags.None, typeof(Asset), typeof(Booking), typeof(BookingAttachments), typeof(BookingItems), typeof(Checklist),
+                typeof(ChecklistData), typeof(Error), typeof(Fault), typeof(Keyword), typeof(Prestart), typeof(Profile), typeof(Signature),
+                typeof(StampHours), typeof(StampHoursLog), typeof(WorkFlow), typeof(WorkFlowStamp));
         }
         #region Bookings
         public async Task<IEnumerable<Booking>> GetAllBookings()

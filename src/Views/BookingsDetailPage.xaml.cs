@@ -3,7 +3,6 @@ using ralmemex.Services;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.ApplicationModel.Communication;
 using System.Collections.ObjectModel;
-using CommunityToolkit.Maui.Storage;
 using System.Linq;
 
 namespace ralmemex.Views;

@@ -47,7 +47,7 @@ public partial class LoginPage : ContentPage
             // InsertProfile or UpdateProfile leaves it set without opening the dashboard.
             await SecureStorage.Default.SetAsync("hasAuth", "true");
 
-            LocalUserInfo localUserInfo = await localDataService.GetProfile();
+            Profile localUserInfo = await localDataService.GetProfile();
 
             if (localUserInfo == null)
             {

@@ -32,6 +32,7 @@ namespace ralmemex.Views
             _db = new SQLite.SQLiteAsyncConnection(Constants.DatabasePath, true);
             // The mapping applies to every WebView handler in the app, not only pdfview, and it is
             // appended again each time this page is constructed.
+#if ANDROID
             Microsoft.Maui.Handlers.WebViewHandler.Mapper.AppendToMapping("MyCustomization", (handler, view) =>
             {
                 // The pdf.js viewer is script-driven, and it loads the PDF from a file URL, so
@@ -41,6 +42,7 @@ namespace ralmemex.Views
                 handler.PlatformView.Settings.AllowFileAccessFromFileURLs = true;
                 handler.PlatformView.Settings.AllowUniversalAccessFromFileURLs = false;
             });
+#endif
 
         }
 
