@@ -10,8 +10,8 @@ namespace ralmemex.Services
     {
 
         private readonly SQLiteConnection _db;
-        private static string BaseUrl = "https://portal.example";
-        private static string FaultBaseUrl = "https://alerts.portal.example";
+        private static string BaseUrl = Environment.GetEnvironmentVariable("RALMEMEX_PORTAL_URL") ?? "https://portal.example";
+        private static string FaultBaseUrl = Environment.GetEnvironmentVariable("RALMEMEX_ALERTS_URL") ?? "https://alerts.portal.example";
         private static HttpClient client;
         private static HttpClient clientFaults;
         private readonly LocalService localDatasService;

@@ -31,6 +31,12 @@ public class Host
     public void Start()
     {
         Loop.Attach();
+        Loop.Invoke(Open);
+        Loop.Settle();
+    }
+
+    void Open()
+    {
         DispatcherProvider.SetCurrent(Loop);
         DependencyService.Register<IFontNamedSizeService, StandInFontSizes>();
         Device.Install();
@@ -53,7 +59,6 @@ public class Host
         // Only the platform renderer creates a tab's root page.
         Shell.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(Shell.CurrentState)) CreateRootPage(); };
         CreateRootPage();
-        Loop.Settle();
     }
 
     void Attach(Element element, IElementHandler handler)
@@ -73,6 +78,12 @@ public class Host
 
     // Carries out one command and lets the app finish what it started.
     public void Execute(string line)
+    {
+        Loop.Invoke(() => Do(line));
+        Loop.Settle();
+    }
+
+    void Do(string line)
     {
         var words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return;
@@ -102,7 +113,6 @@ public class Host
             case "quit": Quit = true; break;
             default: Console.WriteLine($"unknown command: {line}"); break;
         }
-        Loop.Settle();
     }
 
     // Reads commands until quit or the end of the input, keeping the app running in between.

@@ -2,6 +2,7 @@
 // MAUI dispatcher and the SynchronizationContext, so async void handlers and their awaits stay on it.
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using Microsoft.Maui.Dispatching;
 
 namespace AndroidHost;
@@ -9,29 +10,20 @@ namespace AndroidHost;
 public class Loop : SynchronizationContext, IDispatcher, IDispatcherProvider
 {
     readonly BlockingCollection<Action> queue = new();
-    int requestsInFlight;
+    readonly HttpRequests requests = new();
     Thread thread;
-
-    public Loop()
-    {
-        // Counts the app's HTTP requests, so that the host can tell when the app is waiting on one.
-        DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-        {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-                listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
-                {
-                    if (e.Key.EndsWith(".Start")) Interlocked.Increment(ref requestsInFlight);
-                    if (e.Key.EndsWith(".Stop")) Interlocked.Decrement(ref requestsInFlight);
-                }), name => name.StartsWith("System.Net.Http.HttpRequestOut"));
-        }));
-    }
 
     public List<Exception> Crashes { get; } = new();
 
-    public void Attach()
+    // This thread is the loop: work runs on it, with the loop as its context.
+    public void Attach() => thread = Thread.CurrentThread;
+
+    public void Invoke(Action work)
     {
-        thread = Thread.CurrentThread;
+        var previous = Current;
         SetSynchronizationContext(this);
+        try { work(); }
+        finally { SetSynchronizationContext(previous); }
     }
 
     public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
@@ -46,7 +38,7 @@ public class Loop : SynchronizationContext, IDispatcher, IDispatcherProvider
     public bool RunOne(int waitMilliseconds)
     {
         if (!queue.TryTake(out var work, waitMilliseconds)) return false;
-        try { work(); }
+        try { Invoke(work); }
         catch (Exception e)
         {
             // On Android an unhandled exception ends the app; here it is shown and kept.
@@ -63,7 +55,7 @@ public class Loop : SynchronizationContext, IDispatcher, IDispatcherProvider
         var quietSince = watch.ElapsedMilliseconds;
         while (watch.ElapsedMilliseconds < maxMilliseconds)
         {
-            if (RunOne(20) || requestsInFlight > 0) quietSince = watch.ElapsedMilliseconds;
+            if (RunOne(20) || requests.InFlight > 0) quietSince = watch.ElapsedMilliseconds;
             else if (watch.ElapsedMilliseconds - quietSince >= quietMilliseconds) return;
         }
     }
@@ -129,12 +121,20 @@ public class Loop : SynchronizationContext, IDispatcher, IDispatcherProvider
         }
     }
 
-    class Observer<T> : IObserver<T>
+    // Counts the app's HTTP requests, so that the host can tell when the app is waiting on one.
+    class HttpRequests : EventListener
     {
-        readonly Action<T> next;
-        public Observer(Action<T> next) => this.next = next;
-        public void OnNext(T value) => next(value);
-        public void OnError(Exception error) { }
-        public void OnCompleted() { }
+        public int InFlight;
+
+        protected override void OnEventSourceCreated(EventSource source)
+        {
+            if (source.Name == "System.Net.Http") EnableEvents(source, EventLevel.Informational);
+        }
+
+        protected override void OnEventWritten(EventWrittenEventArgs e)
+        {
+            if (e.EventName == "RequestStart") Interlocked.Increment(ref InFlight);
+            if (e.EventName == "RequestStop") Interlocked.Decrement(ref InFlight);
+        }
     }
 }
