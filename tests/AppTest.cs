@@ -47,7 +47,12 @@ public abstract class AppTest : IDisposable
 
     protected void Login(string password = "pass1") => Run("type Username driver1", $"type Password {password}", "tap LoginButton");
 
-    protected void LoginWithAdminData() => Run("type Username driver1", "type Password pass1", "tap LoginButton", "tap UploadAdmin");
+    protected void LoginWithAdminData()
+    {
+        Run("type Username driver1", "type Password pass1", "tap LoginButton", "tap UploadAdmin");
+        Assert.Equal(new[] { "Admin Data Uploaded" }, host.Alerts);
+        host.Alerts.Clear();
+    }
 
     protected ServerService Server => host.Services.GetRequiredService<ServerService>();
 
@@ -59,6 +64,9 @@ public abstract class AppTest : IDisposable
         Assert.True(host.Loop.RunUntil(() => task.IsCompleted));
         return task.Result;
     }
+
+    // Lets the app run for a while, as time passes on a device.
+    protected void Wait(int milliseconds) => host.Loop.RunUntil(() => false, milliseconds);
 
     protected SQLiteConnection Db => new SQLiteConnection(Constants.DatabasePath);
 

@@ -104,7 +104,7 @@ public class Host
             case "row": ListView().NotifyRowTapped(int.Parse(name), Cell(int.Parse(name))); break;
             case "pull": Find<RefreshView>(CurrentPage).First().IsRefreshing = true; break;
             case "back": if (!Shell.SendBackButtonPressed()) Quit = true; break;
-            case "tab": Shell.CurrentItem.CurrentItem = Shell.CurrentItem.Items.First(tab => tab.Title == rest); break;
+            case "tab": ((IShellItemController)Shell.CurrentItem).ProposeSection(Shell.CurrentItem.Items.First(tab => tab.Title == rest)); break;
             case "gps":
                 var position = rest.Split(' ');
                 Device.Position = new Location(double.Parse(position[0]), double.Parse(position[1]), 0);
