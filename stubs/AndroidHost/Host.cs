@@ -171,7 +171,7 @@ public class Host
     static bool Visible(Element element)
     {
         for (var e = element; e != null && e is not Page; e = e.Parent)
-            if (e is VisualElement { IsVisible: false } || e.Parent is ListView) return false;
+            if (e is VisualElement { IsVisible: false }) return false;
         return true;
     }
 
