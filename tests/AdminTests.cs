@@ -23,7 +23,7 @@ public class AdminTests : AppTest
         Run("tap Upload Admin Data", "tap Upload Booking Data");
         Assert.Equal(7, Db.Table<Asset>().Count());
         Assert.Equal(new[] { 101, 102, 103, 104 }, Db.Table<Booking>().Select(b => b.Id).OrderBy(id => id));
-        Assert.Equal(new[] { "Admin Data Uploaded", "Admin Data Uploaded", "Bookings Data Uploaded" }, host.Alerts);
+        Assert.Equal(new[] { "Admin Data Uploaded", "Bookings Data Uploaded" }, host.Alerts);
     }
 
     [Fact]

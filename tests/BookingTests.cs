@@ -60,7 +60,7 @@ public class BookingTests : AppTest
         Db.Execute("UPDATE Booking SET Vehicle = NULL, Trailer = NULL WHERE Id = 101");
         Run("pull", "row 0", "tap SaveAssetConfirmButton", "pick VehiclePicker TRK02", "tap SaveAssetConfirmButton",
             "pick TrailerPicker TRL02", "tap SaveAssetConfirmButton", "tap CloseBookingButton");
-        Assert.Equal(new[] { "Admin Data Uploaded", "No Vehicle Selected", "No Trailer Selected", "No Dolly Selected" }, host.Alerts);
+        Assert.Equal(new[] { "No Vehicle Selected", "No Trailer Selected", "No Dolly Selected" }, host.Alerts);
         Assert.IsType<BookingsPage>(host.CurrentPage);
         var booking = Db.Find<Booking>(101);
         Assert.Equal(new[] { "Accepted", null, null }, new[] { booking.BookingStatus, booking.Vehicle, booking.Trailer });
