@@ -19,7 +19,7 @@ public abstract class AppTest : IDisposable
     static readonly string url;
     protected readonly Host host;
     protected readonly StringWriter console = new();
-    readonly WebApplication portal;
+    protected readonly WebApplication portal;
 
     static AppTest()
     {

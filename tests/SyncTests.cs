@@ -78,6 +78,22 @@ public class SyncTests : AppTest
     }
 
     [Fact]
+    public void NothingIsClearedWhenThePortalCannotBeReached()
+    {
+        LoginWithAdminData();
+        Run("tab Bookings");
+        Db.Insert(new Fault { Vehicle = "TRK01", Priority = "Red", FaultDetail = "flat tyre" });
+        Db.Execute("UPDATE Booking SET CompletionNotes = ? WHERE Id = 101", "unsent note");
+        portal.StopAsync().Wait();
+
+        Assert.Equal("Error", Await(Server.syncFaultsAsync));
+        Assert.Single(Db.Table<Fault>());
+        Run("tap Refresh", "tab Dashboard", "tap startwork");
+        Assert.Equal("unsent note", Db.Find<Booking>(101).CompletionNotes);
+        Assert.Equal("startwork", Db.Table<StampHours>().Single().WorkType);
+    }
+
+    [Fact]
     public void NothingIsSentWhileTheNetworkIsOff()
     {
         LoginWithAdminData();

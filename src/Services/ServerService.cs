@@ -38,7 +38,7 @@ namespace ralmemex.Services
                 {
                     if (Connectivity.Current.NetworkAccess == NetworkAccess.Internet)
                     {
-                        await postFaultsAsync();
+                        if (await postFaultsAsync() != "Success") return retuenresponse;
                         localDatasService.ClearFaults();
                     }
                     retuenresponse = "Success";
@@ -59,7 +59,7 @@ namespace ralmemex.Services
                     {
                         if (Connectivity.Current.NetworkAccess == NetworkAccess.Internet)
                         {
-                            await postStampHoursAsync();
+                            if (await postStampHoursAsync() != "Success") return retuenresponse;
                             localDatasService.ClearWorkHours();
                             await GetStampHoursAsync(UserId);
                         }
@@ -86,7 +86,7 @@ namespace ralmemex.Services
                 {
                     if (Connectivity.Current.NetworkAccess == NetworkAccess.Internet)
                     {
-                        await postBookingsAsync();                        
+                        if (await postBookingsAsync() != "Success") return retuenresponse;
                         localDatasService.ClearBookings();
                         await GetBookingsAsync(UserId);
                     }
@@ -122,6 +122,7 @@ namespace ralmemex.Services
                     if (!response.IsSuccessStatusCode)
                     {
                         localDatasService.LogError("Error: PostAllBookings");
+                        return returnresult;
                     }
                 }
                 returnresult = "Success";
@@ -149,8 +150,8 @@ namespace ralmemex.Services
                         localDatasService.LogError("Error: PostAllStamphours");
                         return returnresult = "Error";
                     }
-                    returnresult = "Success";
                 }
+                returnresult = "Success";
             }
             catch (Exception e)
             {
@@ -173,6 +174,7 @@ namespace ralmemex.Services
                     {
 
                         localDatasService.LogError("Error: GetAllFaults");
+                        return returnresult;
                     }
                 }
                 returnresult = "Success";
