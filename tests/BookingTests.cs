@@ -40,6 +40,7 @@ public class BookingTests : AppTest
     [Fact]
     public void AcceptingStampsTheStepAndConfirmsTheAssets()
     {
+        // A fix without an altitude.
         Run("gps 1.5 2.5", "row 0");
         Assert.IsType<AssetConfirmPage>(host.CurrentPage);
         Assert.Equal(new[] { "TRK01", "TRL01", null }, new[] { Picked("VehiclePicker"), Picked("TrailerPicker"), Picked("DollyPicker") });
@@ -110,11 +111,12 @@ public class BookingTests : AppTest
     }
 
     [Fact]
-    public void SavingWithAnUnselectedPickerClearsItsField()
+    public void SavingAgainKeepsTheStoredDelays()
     {
-        Db.Execute("UPDATE Booking SET DelayTo = '2 Hour' WHERE Id = 102");
+        Db.Execute("UPDATE Booking SET DelayTo = '2 Hour', DelayToReason = 'traffic' WHERE Id = 102");
         Run("pull", "tap 1 Open", "tap SaveProductButton");
-        Assert.Null(Db.Find<Booking>(102).DelayTo);
+        var b = Db.Find<Booking>(102);
+        Assert.Equal(new[] { "2 Hour", "traffic" }, new[] { b.DelayTo, b.DelayToReason });
     }
 
     [Fact]

@@ -158,10 +158,10 @@ public partial class AssetConfirmPage : ContentPage
     }
     async void OnDeleteButtonClicked(object sender, EventArgs e)
     {
-        var reminder = (Booking)BindingContext;
+        var reminder = booking;
         _db.Delete(reminder);
 
-        await Navigation.PopModalAsync();
+        await Navigation.PopAsync();
     }
     async void OnCloseButtonClicked(object sender, EventArgs e)
     {

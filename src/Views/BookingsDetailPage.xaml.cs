@@ -28,6 +28,8 @@ public partial class BookingsDetailPage : ContentPage
             DisplayedTitle.Text = booking.BookingDriverStatus;
             DisplayedDescription.Text = booking.MAUIBookingDetail;
             CompletionNotes.Text = booking.CompletionNotes;
+            DelayToReason.Text = booking.DelayToReason;
+            DelayFromReason.Text = booking.DelayFromReason;
 
         }
     }
@@ -114,6 +116,8 @@ public partial class BookingsDetailPage : ContentPage
             int index = Dollylist.IndexOf(dollyToSelect);
             DollyPicker.SelectedIndex = index;
         }
+        DelayTo.SelectedIndex = DelayTo.Items.IndexOf(booking.DelayTo);
+        DelayFrom.SelectedIndex = DelayFrom.Items.IndexOf(booking.DelayFrom);
 
         // Hide the Signature button
         OpenSignature.IsVisible = false;
@@ -155,9 +159,9 @@ public partial class BookingsDetailPage : ContentPage
     }
     async void OnDeleteButtonClicked(object sender, EventArgs e)
     {
-        var product = (Booking)this.BindingContext;
+        var product = booking;
         _db.Delete(product);
-        await Navigation.PopModalAsync();
+        await Navigation.PopAsync();
     }
 
     async void OnCloseButtonClicked(object sender, EventArgs e)

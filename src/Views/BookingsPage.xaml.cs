@@ -52,9 +52,11 @@ public partial class BookingsPage : ContentPage
         {
             if (Connectivity.Current.NetworkAccess == NetworkAccess.Internet)
             {
-                // The status starts as "Offline" and changes only when internet access is seen
-                // here.
                 CurrentOnlineOffline = "Online";
+            }
+            else
+            {
+                CurrentOnlineOffline = "Offline";
             }
 
             NetworkStatus.Text = CurrentOnlineOffline;
@@ -196,7 +198,7 @@ public partial class BookingsPage : ContentPage
 
     /// <summary>
     /// On any failure, including a timeout, cancellation or no permission, the location comes back
-    /// as 0, 0, 0 instead of throwing. A stamp may therefore hold 0 as latitude and longitude.
+    /// as 0, 0, 0 instead of throwing; a fix without an altitude keeps its position with altitude 0. A stamp may therefore hold 0 as latitude and longitude.
     /// </summary>
     public async Task<CurrentLocation> GetCurrentLocation()
     {
@@ -219,7 +221,7 @@ public partial class BookingsPage : ContentPage
 
             newcurrent.CurrentLat = location.Latitude;
             newcurrent.CurrentLng = location.Longitude;
-            newcurrent.CurrentAlt = (double)location.Altitude!;
+            newcurrent.CurrentAlt = location.Altitude ?? 0;
 
         }
         catch (Exception ex)

@@ -45,7 +45,7 @@ public class Device : IConnectivity, IGeolocation, ISecureStorage, IFileSystem, 
         ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(NetworkAccess, ConnectionProfiles));
     }
 
-    // GPS: the position that the user sets.
+    // GPS: the position that the user sets; with none, there is no fix.
     public Location Position { get; set; } = new Location(-33.8688, 151.2093, 0);
     public bool IsListeningForeground => false;
     public bool IsEnabled => true;
@@ -55,7 +55,7 @@ public class Device : IConnectivity, IGeolocation, ISecureStorage, IFileSystem, 
     public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(Fix());
     public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => Task.FromResult(false);
     public void StopListeningForeground() { }
-    Location Fix() => new Location(Position.Latitude, Position.Longitude, Position.Altitude ?? 0) { Timestamp = DateTimeOffset.UtcNow };
+    Location Fix() => Position == null ? null : new Location(Position) { Timestamp = DateTimeOffset.UtcNow };
 
     // Secure storage, kept in the app data folder so that it outlives a restart.
     Dictionary<string, string> Stored() =>

@@ -107,7 +107,7 @@ public class Host
             case "tab": ((IShellItemController)Shell.CurrentItem).ProposeSection(Shell.CurrentItem.Items.First(tab => tab.Title == rest)); break;
             case "gps":
                 var position = rest.Split(' ');
-                Device.Position = new Location(double.Parse(position[0]), double.Parse(position[1]), 0);
+                Device.Position = new Location(double.Parse(position[0]), double.Parse(position[1]));
                 break;
             case "network": Device.SetNetwork(rest == "on"); break;
             case "quit": Quit = true; break;
