@@ -11,6 +11,8 @@ public class ShiftTests : AppTest
 
     string Text(string name) => host.Named<Button>(name).Text;
 
+    int Lines(string start) => console.ToString().Split('\n').Count(line => line.StartsWith(start));
+
     string[] VisibleButtons() => new[] { "UploadAdmin", "startwork", "breakon", "breakoff", "overnightbreakon", "overnightbreakoff", "endwork", "logout", "Faults" }
         .Where(name => host.Named<Button>(name).IsVisible).ToArray();
 
@@ -55,6 +57,12 @@ public class ShiftTests : AppTest
         Assert.Equal(new[] { "breakoff", "Faults" }, VisibleButtons());
 
         ChangeProfile(p => p.BreakLength = DateTimeOffset.UtcNow.AddMinutes(-12));
+        // Showing the dashboard again leaves one break timer running, not one more each time: one
+        // loop passes at most every 500 ms.
+        Run("tab Bookings", "tab Dashboard", "tab Bookings", "tab Dashboard");
+        console.GetStringBuilder().Clear();
+        Wait(2000);
+        Assert.InRange(Lines("1 BreakUpdateArc"), 1, 5);
         Run("tap breakoff");
         var profile = Profile;
         Assert.Equal("breakoff", profile.WorkStatus);
@@ -101,7 +109,16 @@ public class ShiftTests : AppTest
     public void MovingMoreThanOneKilometreEndsTheBreak()
     {
         StartShift();
-        Run("tap breakon", "gps -33.8688 151.2143");
+        // With no fix, no break is stamped, and a running break goes on.
+        host.Device.Position = null;
+        Run("tap breakon");
+        Assert.Equal("startwork", Profile.WorkStatus);
+        Run("gps -33.8688 151.2093", "tap breakon");
+        host.Device.Position = null;
+        Wait(1200);
+        Assert.Equal("breakon", Profile.WorkStatus);
+
+        Run("gps -33.8688 151.2143");
         Wait(1200);
         Assert.Equal("breakon", Profile.WorkStatus);
 
@@ -158,11 +175,24 @@ public class ShiftTests : AppTest
     public void TheNextBreakWarningBeepsOnceAMinuteAndShowsNowWhenDue()
     {
         StartShift();
-        ChangeProfile(p => p.NextBreak = DateTimeOffset.UtcNow.AddMinutes(29.9));
-        Wait(1200);
-        Assert.Single(console.ToString().Split('\n'), line => line.StartsWith("AUDIO: playing"));
+        void BeepsOnce(double minutesLeft)
+        {
+            console.GetStringBuilder().Clear();
+            ChangeProfile(p => p.NextBreak = DateTimeOffset.UtcNow.AddMinutes(minutesLeft));
+            Wait(1200);
+            Assert.Equal(1, Lines("AUDIO: playing"));
+        }
+        BeepsOnce(29.9);
+        // Well under 30 minutes left, it still beeps once.
+        BeepsOnce(20.5);
 
         ChangeProfile(p => p.NextBreak = DateTimeOffset.UtcNow.AddMinutes(-1));
         Assert.True(host.Loop.RunUntil(() => Text("NextBreakProgressButton") == "NOW"));
+
+        // A break gives a new window, and its warnings start again at 30 minutes.
+        Run("tap breakon");
+        ChangeProfile(p => p.BreakLength = DateTimeOffset.UtcNow.AddMinutes(-25));
+        Run("tap breakoff");
+        BeepsOnce(29.9);
     }
 }

@@ -91,6 +91,10 @@ public partial class DashboardPage : ContentPage
             {
                 CurrentOnlineOffline = "Online"; 
             }
+            else
+            {
+                CurrentOnlineOffline = "Offline";
+            }
             NetworkStatus.Text = CurrentOnlineOffline;
 
             // The timers are restored from the saved profile times, so they continue across app
@@ -163,9 +167,11 @@ public partial class DashboardPage : ContentPage
     }
     private async void NextBreakUpdateArc()
     {
-        // The loop checks the token on every pass, about every 500 ms, so cancelling the source
-        // stops it on its next wake-up, which then resets the view.
-        while (!_nextbreakcancellationTokenSource.Token.IsCancellationRequested)
+        // The loop checks the token it started with on every pass, about every 500 ms, so
+        // cancelling that source stops it on its next wake-up, which then resets the view unless a
+        // newer loop has taken over.
+        var token = _nextbreakcancellationTokenSource.Token;
+        while (!token.IsCancellationRequested)
         {
             var now = DateTime.UtcNow;
            
@@ -187,12 +193,13 @@ public partial class DashboardPage : ContentPage
 
             double elapsedcheck = (double)elapsed.Value.TotalMinutes;
 
-            // NextBreakWarningReminder moves down by NextBreakWarningReminderAlarm each time the
-            // remaining time drops below it. This gives one beep per minute in the last 30
-            // minutes. For example, at 29.9 minutes left it beeps and the threshold becomes 29.
+            // Each time the remaining time drops below NextBreakWarningReminder, it beeps and the
+            // threshold moves to NextBreakWarningReminderAlarm below the remaining whole minute.
+            // This gives one beep per minute in the last 30 minutes. For example, at 29.9 minutes
+            // left it beeps and the threshold becomes 29; at 20.5 minutes left it becomes 20.
             if (elapsed.Value.TotalMinutes < NextBreakWarningReminder)
             {
-                NextBreakWarningReminder = NextBreakWarningReminder - NextBreakWarningReminderAlarm;
+                NextBreakWarningReminder = Math.Min(NextBreakWarningReminder, Math.Ceiling(elapsedcheck)) - NextBreakWarningReminderAlarm;
                 var player = AudioManager.Current.CreatePlayer(await FileSystem.OpenAppPackageFileAsync("beep-01a.wav"));
                 player.Play();
             }
@@ -206,11 +213,12 @@ public partial class DashboardPage : ContentPage
             await Task.Delay(500);
         }
 
-        ResetViewNextBreak();
+        if (token == _nextbreakcancellationTokenSource.Token) ResetViewNextBreak();
     }
     private  async void WorkUpdateArc()
     {
-        while (!_workcancellationTokenSource.Token.IsCancellationRequested)
+        var token = _workcancellationTokenSource.Token;
+        while (!token.IsCancellationRequested)
         {
             var now = DateTime.UtcNow;
             // This counts up from the shift start, while the next-break timer counts down to
@@ -232,11 +240,12 @@ public partial class DashboardPage : ContentPage
             await Task.Delay(500);
         }
 
-        ResetViewWork();
+        if (token == _workcancellationTokenSource.Token) ResetViewWork();
     }
     private async void BreakUpdateArc()
     {
-        while (!_breakcancellationTokenSource.Token.IsCancellationRequested)
+        var token = _breakcancellationTokenSource.Token;
+        while (!token.IsCancellationRequested)
         {
             var now = DateTime.UtcNow;
             Console.WriteLine("1 BreakUpdateArc");
@@ -266,12 +275,12 @@ public partial class DashboardPage : ContentPage
             await Task.Delay(500);
         }
 
-        ResetViewBreak();
+        if (token == _breakcancellationTokenSource.Token) ResetViewBreak();
     } 
 
     /// <summary>
     /// This returns the distance in kilometres between the current device fix and the given
-    /// coordinates. Each call makes a fresh location request.
+    /// coordinates, or 0 when there is no fix. Each call makes a fresh location request.
     /// </summary>
     public async Task<double> CheckMovement(double profileBreakLat, double profileBreakLng)
     {
@@ -279,7 +288,7 @@ public partial class DashboardPage : ContentPage
 
         Location Coordinates1 = new Location(profileBreakLat, profileBreakLng); //real pos
 
-        return StampLocation.CalculateDistance(Coordinates1, DistanceUnits.Kilometers);
+        return StampLocation?.CalculateDistance(Coordinates1, DistanceUnits.Kilometers) ?? 0;
 
     }
 
@@ -323,7 +332,7 @@ public partial class DashboardPage : ContentPage
     private async void OnStartWorkButtonClicked(object sender, EventArgs e)
     {
 
-        await CreateStampHours("startwork");
+        if (await CreateStampHours("startwork") != "success") return;
 
         await ShowWorkStatus();
 
@@ -353,7 +362,7 @@ public partial class DashboardPage : ContentPage
 
     private async void OnBreakOnButtonClicked(object sender, EventArgs e)
     {
-        await CreateStampHours("breakon");
+        if (await CreateStampHours("breakon") != "success") return;
 
         await ShowWorkStatus();
 
@@ -368,6 +377,7 @@ public partial class DashboardPage : ContentPage
             _endTime = profile.BreakLength;
             _startTime = profile.WorkStarted;
             _breakcancellationTokenSource = new CancellationTokenSource();
+            _workcancellationTokenSource.Cancel();
             _workcancellationTokenSource = new CancellationTokenSource();
             BreakUpdateArc();
             WorkUpdateArc();
@@ -398,7 +408,7 @@ public partial class DashboardPage : ContentPage
     }
     private async void OnEndWorkButtonClicked(object sender, EventArgs e)
     {
-        await CreateStampHours("endwork");
+        if (await CreateStampHours("endwork") != "success") return;
 
         await Navigation.PushAsync(new ChecklistPage(localDataService,"end",""));
 
@@ -505,6 +515,8 @@ public partial class DashboardPage : ContentPage
                         profile.RunningBreak = runningbreak;
                         _endTime = dtNow.AddMinutes(added);
                     }
+                    // Warnings for the new break window start again at 30 minutes.
+                    NextBreakWarningReminder = 30;
                     // Clearing BreakLength and the break position marks that no break is in
                     // progress.
                     profile.BreakLength = null;
@@ -549,14 +561,13 @@ public partial class DashboardPage : ContentPage
 
 
 
-            // Any exception inside the try is swallowed, so callers get "success" whether or not
-            // the stamp was written.
             return "success";
         }
         catch (Exception)
         {
         }
-        return "success";
+        // An exception inside the try (no location fix, no break start) leaves the stamp unwritten.
+        return "error";
 
 
     }
@@ -753,7 +764,7 @@ public partial class DashboardPage : ContentPage
     {
         // CancelBreak stamps breakoff first, so NextBreak is already recalculated when the profile
         // is reloaded below.
-        await CreateStampHours("breakoff");
+        if (await CreateStampHours("breakoff") != "success") return;
         await ShowWorkStatus();
 
         profile = await localDataService.GetProfile();
@@ -762,6 +773,7 @@ public partial class DashboardPage : ContentPage
             _endTime = profile.NextBreak;
             _startTime = profile.WorkStarted;
             _nextbreakcancellationTokenSource = new CancellationTokenSource();
+            _workcancellationTokenSource.Cancel();
             _workcancellationTokenSource = new CancellationTokenSource();
             NextBreakUpdateArc();
             WorkUpdateArc();
