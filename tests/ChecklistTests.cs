@@ -59,6 +59,10 @@ public class ChecklistTests : AppTest
         Run("tap Yes", "tap No");
         Assert.IsType<FaultsPage>(host.CurrentPage);
         Assert.Equal(new[] { "No", "Yes", "No" }, Db.Table<ChecklistData>().Select(d => d.ChecklistStatus));
+
+        // An answer given again after the save is stored once.
+        Run("back", "tap Yes");
+        Assert.Equal(new[] { "No", "Yes", "No", "Yes" }, Db.Table<ChecklistData>().Select(d => d.ChecklistStatus));
     }
 
     [Fact]

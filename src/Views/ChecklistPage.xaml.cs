@@ -85,8 +85,8 @@ public partial class ChecklistPage : ContentPage
     {
         var profile = await localDataService.GetProfile();
 
-        // This inserts one row per collected answer. It does no duplicate check, so calling it
-        // again writes the same answers twice.
+        // This inserts one row per collected answer, then empties the list, so an answer given
+        // after the save is stored once.
         foreach(string item in ChecklistAnswers)
         {
             string[] splitstring = item.Split('~');
@@ -106,6 +106,7 @@ public partial class ChecklistPage : ContentPage
             //add to datanbase
             _db.Insert(CheckData);
         }
+        ChecklistAnswers.Clear();
     } 
 
     private async void AnsYes(object sender ,EventArgs e)
