@@ -198,7 +198,8 @@ public partial class BookingsPage : ContentPage
 
     /// <summary>
     /// On any failure, including a timeout, cancellation or no permission, the location comes back
-    /// as 0, 0, 0 instead of throwing; a fix without an altitude keeps its position with altitude 0. A stamp may therefore hold 0 as latitude and longitude.
+    /// as 0, 0, 0 instead of throwing. A stamp may therefore hold 0 as latitude and longitude. A fix
+    /// without an altitude keeps its position, with altitude 0.
     /// </summary>
     public async Task<CurrentLocation> GetCurrentLocation()
     {
