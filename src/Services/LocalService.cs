@@ -8,7 +8,6 @@ namespace ralmemex.Services
 
         public LocalService() : this(new SQLiteAsyncConnection(Constants.DatabasePath))
         {
-            _ = Constants.DatabasePath;
             _db = new SQLiteConnection(Constants.DatabasePath);
             _db.CreateTables(CreateFlags.None, typeof(Asset), typeof(Booking), typeof(BookingAttachments), typeof(BookingItems), typeof(Checklist),
                 typeof(ChecklistData), typeof(Error), typeof(Fault), typeof(Keyword), typeof(Prestart), typeof(Profile), typeof(Signature),

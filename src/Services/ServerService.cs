@@ -19,7 +19,6 @@ namespace ralmemex.Services
         public ServerService(LocalService localservice)
         {
             localDatasService = localservice; 
-            _ = Constants.DatabasePath;
             _db = new SQLiteConnection(Constants.DatabasePath);
             client = new HttpClient();
             client.BaseAddress = new Uri(BaseUrl);
@@ -127,9 +126,8 @@ namespace ralmemex.Services
                 }
                 returnresult = "Success";
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var x = e.Message;
             }
             return returnresult;
         }
@@ -179,9 +177,8 @@ namespace ralmemex.Services
                 }
                 returnresult = "Success";
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var x = e.Message;
             }
             return returnresult;
         }

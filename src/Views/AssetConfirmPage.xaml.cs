@@ -158,8 +158,7 @@ public partial class AssetConfirmPage : ContentPage
     }
     async void OnDeleteButtonClicked(object sender, EventArgs e)
     {
-        var reminder = booking;
-        _db.Delete(reminder);
+        _db.Delete(booking);
 
         await Navigation.PopAsync();
     }

@@ -41,7 +41,6 @@ public partial class BookingsDetailPage : ContentPage
 		InitializeComponent();
         localDataService = LocalService;
         this.BindingContext = this; // This is crucial for bindings to work.
-        string database = Constants.DatabasePath;
         _db = new SQLite.SQLiteConnection(Constants.DatabasePath);
    
     }
@@ -159,8 +158,7 @@ public partial class BookingsDetailPage : ContentPage
     }
     async void OnDeleteButtonClicked(object sender, EventArgs e)
     {
-        var product = booking;
-        _db.Delete(product);
+        _db.Delete(booking);
         await Navigation.PopAsync();
     }
 

@@ -25,7 +25,6 @@ public partial class BookingsPage : ContentPage
 
         serverDataService = serverService;
         localDataService = localService;
-        var databasepath = Constants.DatabasePath;
         _db = new SQLite.SQLiteConnection(Constants.DatabasePath, true);
     }
 
@@ -225,9 +224,8 @@ public partial class BookingsPage : ContentPage
             newcurrent.CurrentAlt = location.Altitude ?? 0;
 
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            var mes = ex.Message;
             newcurrent.CurrentLat = 0;
             newcurrent.CurrentLng = 0;
             newcurrent.CurrentAlt = 0;

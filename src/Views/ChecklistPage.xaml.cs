@@ -26,7 +26,6 @@ public partial class ChecklistPage : ContentPage
     public ChecklistPage(ralmemex.Services.LocalService LocalService, string checklisttype, string PrestartId  )
 	{
         InitializeComponent();
-        var db = Constants.DatabasePath;
 
         _db = new SQLiteConnection(Constants.DatabasePath, storeDateTimeAsTicks: true);
         localDataService = LocalService;

@@ -183,7 +183,7 @@ public partial class DashboardPage : ContentPage
 
             // The arc shows only the seconds part of the remaining time. For example, 125.3 s
             // rounds up to 126, 126 % 60 = 6, and the progress is 6 / 60 = 0.1.
-            _nextbreakprogress = Math.Ceiling((double)elapsed.Value.TotalSeconds);
+            _nextbreakprogress = Math.Ceiling(elapsed.Value.TotalSeconds);
 
             _nextbreakprogress %= _durationnextbreak;
 
@@ -191,7 +191,7 @@ public partial class DashboardPage : ContentPage
 
             NextBreakProgressView.Invalidate();
 
-            double elapsedcheck = (double)elapsed.Value.TotalMinutes;
+            double elapsedcheck = elapsed.Value.TotalMinutes;
 
             // Each time the remaining time drops below NextBreakWarningReminder, it beeps and the
             // threshold moves to NextBreakWarningReminderAlarm below the remaining whole minute.
@@ -229,7 +229,7 @@ public partial class DashboardPage : ContentPage
 
             // As with the next-break arc, this shows the position within the current minute. For
             // example, 61 s gives 1 / 60.
-            _workprogress = Math.Ceiling((double)elapsed.Value.TotalSeconds);
+            _workprogress = Math.Ceiling(elapsed.Value.TotalSeconds);
 
             _workprogress %= _durationwork;
 
@@ -255,7 +255,7 @@ public partial class DashboardPage : ContentPage
 
             BreakProgressButton.Text = elapsed.ToString("hh\\:mm");
 
-            _breakprogress = Math.Ceiling((double)elapsed.TotalSeconds);
+            _breakprogress = Math.Ceiling(elapsed.TotalSeconds);
 
             _breakprogress %= _durationbreak;
 

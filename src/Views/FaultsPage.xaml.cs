@@ -29,7 +29,6 @@ public partial class FaultsPage : ContentPage
         serverDataService = serverService;
         localDataService = localService;
 
-        var _ = Constants.DatabasePath;
 
         // The second argument stores DateTime values as ticks, so FaultTime is written in that
         // form.
@@ -67,8 +66,8 @@ public partial class FaultsPage : ContentPage
         string message = FaultNotes.Text;
         // SelectedIndex is -1 when nothing is picked, which gives null and triggers the alert
         // below.
-        string? vehicle = Vehicle.SelectedIndex != -1 ? (string)Vehicle.Items[Vehicle.SelectedIndex] : null;
-        string? priority = Priority.SelectedIndex != -1 ? (string)Priority.Items[Priority.SelectedIndex] : null;
+        string? vehicle = Vehicle.SelectedIndex != -1 ? Vehicle.Items[Vehicle.SelectedIndex] : null;
+        string? priority = Priority.SelectedIndex != -1 ? Priority.Items[Priority.SelectedIndex] : null;
         if (vehicle is null)
         {
 

@@ -14,7 +14,6 @@ public partial class LoginPage : ContentPage
     {
         InitializeComponent();
 
-        var _ = Constants.DatabasePath;
         _db = new SQLite.SQLiteConnection(Constants.DatabasePath, true);
         serverDataService = serverService;
         localDataService = localService;

@@ -35,7 +35,6 @@ public partial class NotesDetailPage : ContentPage
 
         BindingContext = this;
 
-        var dbPath = Constants.DatabasePath;
         _db = new SQLiteAsyncConnection(Constants.DatabasePath, storeDateTimeAsTicks: true);
 
     }

@@ -27,8 +27,7 @@ namespace ralmemex.Views
             InitializeComponent();
             localDataService = LocalService;
             BindingContext = this;
-            // ✅ Initialize database connection
-            var path = Constants.DatabasePath;
+            // Initialize database connection
             _db = new SQLite.SQLiteAsyncConnection(Constants.DatabasePath, true);
             // The mapping applies to every WebView handler in the app, not only pdfview, and it is
             // appended again each time this page is constructed.
