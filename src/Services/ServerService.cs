@@ -14,11 +14,11 @@ namespace ralmemex.Services
         private static string FaultBaseUrl = Environment.GetEnvironmentVariable("RALMEMEX_ALERTS_URL") ?? "https://alerts.portal.example";
         private static HttpClient client;
         private static HttpClient clientFaults;
-        private readonly LocalService localDatasService;
+        private readonly LocalService localDataService;
         NetworkAccess accessType = Connectivity.Current.NetworkAccess;
         public ServerService(LocalService localservice)
         {
-            localDatasService = localservice; 
+            localDataService = localservice; 
             _db = new SQLiteConnection(Constants.DatabasePath);
             client = new HttpClient();
             client.BaseAddress = new Uri(BaseUrl);
@@ -28,8 +28,8 @@ namespace ralmemex.Services
 
         public async Task<string> syncFaultsAsync()
         {
-            string retuenresponse = "Error";
-            var profile = await localDatasService.GetProfile();
+            string returnresult = "Error";
+            var profile = await localDataService.GetProfile();
             if (profile != null)
             {
                 var UserId = profile.UserId;
@@ -37,20 +37,20 @@ namespace ralmemex.Services
                 {
                     if (Connectivity.Current.NetworkAccess == NetworkAccess.Internet)
                     {
-                        if (await postFaultsAsync() != "Success") return retuenresponse;
-                        localDatasService.ClearFaults();
+                        if (await postFaultsAsync() != "Success") return returnresult;
+                        localDataService.ClearFaults();
                     }
-                    retuenresponse = "Success";
+                    returnresult = "Success";
                 }
             }
-            return retuenresponse;
+            return returnresult;
         }
         public async Task<string> syncWorkDataAsync()
         {
-            string retuenresponse = "Error";
+            string returnresult = "Error";
             try
             {
-                var profile = await localDatasService.GetProfile();
+                var profile = await localDataService.GetProfile();
                 if (profile != null)
                 {
                     var UserId = profile.UserId;
@@ -58,26 +58,26 @@ namespace ralmemex.Services
                     {
                         if (Connectivity.Current.NetworkAccess == NetworkAccess.Internet)
                         {
-                            if (await postStampHoursAsync() != "Success") return retuenresponse;
-                            localDatasService.ClearWorkHours();
+                            if (await postStampHoursAsync() != "Success") return returnresult;
+                            localDataService.ClearWorkHours();
                             await GetStampHoursAsync(UserId);
                         }
-                        retuenresponse = "Success";
+                        returnresult = "Success";
                     }
                 }
-                return retuenresponse;
+                return returnresult;
             }
             catch (Exception ex)
             {
                 Console.WriteLine("error: syncWorkDataAsync");
 
             }
-            return retuenresponse;
+            return returnresult;
         }
         public async Task<string> syncBookingDataAsync()
         {
-            string retuenresponse = "Error";
-            var profile = await localDatasService.GetProfile();
+            string returnresult = "Error";
+            var profile = await localDataService.GetProfile();
             if (profile != null)
             {
                 var UserId = profile.UserId;
@@ -85,21 +85,21 @@ namespace ralmemex.Services
                 {
                     if (Connectivity.Current.NetworkAccess == NetworkAccess.Internet)
                     {
-                        if (await postBookingsAsync() != "Success") return retuenresponse;
-                        localDatasService.ClearBookings();
+                        if (await postBookingsAsync() != "Success") return returnresult;
+                        localDataService.ClearBookings();
                         await GetBookingsAsync(UserId);
                     }
-                    retuenresponse = "Success";
+                    returnresult = "Success";
                 }
             }
 
-            return retuenresponse;
+            return returnresult;
         }
         public async Task<string> syncAdminAsync()
         {
             if (Connectivity.Current.NetworkAccess == NetworkAccess.Internet)
             {
-                localDatasService.ClearAdmin();
+                localDataService.ClearAdmin();
                 await GetAssetsAsync();
                 await GetWorkflowAsync();
                 await GetChecklistAsync();
@@ -112,7 +112,7 @@ namespace ralmemex.Services
             string returnresult = "Error";
             try
             {
-                var bookings = await localDatasService.GetAllBookingsServer();
+                var bookings = await localDataService.GetAllBookingsServer();
                 if (bookings.Count() > 0)
                 {
                     var content = new StringContent(JsonConvert.SerializeObject(bookings), Encoding.UTF8, "application/json");
@@ -120,7 +120,7 @@ namespace ralmemex.Services
 
                     if (!response.IsSuccessStatusCode)
                     {
-                        localDatasService.LogError("Error: PostAllBookings");
+                        localDataService.LogError("Error: PostAllBookings");
                         return returnresult;
                     }
                 }
@@ -136,7 +136,7 @@ namespace ralmemex.Services
             string returnresult = "Error";
             try
             {
-                var stamphours = await localDatasService.GetAllStampHours();
+                var stamphours = await localDataService.GetAllStampHours();
 
                 if (stamphours.Count() > 0)
                 {
@@ -145,7 +145,7 @@ namespace ralmemex.Services
 
                     if (!response.IsSuccessStatusCode)
                     {
-                        localDatasService.LogError("Error: PostAllStamphours");
+                        localDataService.LogError("Error: PostAllStamphours");
                         return returnresult = "Error";
                     }
                 }
@@ -162,7 +162,7 @@ namespace ralmemex.Services
             string returnresult = "Error";
             try
             {
-                var faults = await localDatasService.GetAllFaults();
+                var faults = await localDataService.GetAllFaults();
                 if (faults.Count() > 0)
                 {
                     var content = new StringContent(JsonConvert.SerializeObject(faults), Encoding.UTF8, "application/json");
@@ -171,7 +171,7 @@ namespace ralmemex.Services
                     if (!response.IsSuccessStatusCode)
                     {
 
-                        localDatasService.LogError("Error: GetAllFaults");
+                        localDataService.LogError("Error: GetAllFaults");
                         return returnresult;
                     }
                 }
@@ -194,7 +194,7 @@ namespace ralmemex.Services
             }
             catch (Exception e)
             {
-                localDatasService.LogError(e.Message);
+                localDataService.LogError(e.Message);
                 return returnresult;
             }
 
@@ -202,7 +202,7 @@ namespace ralmemex.Services
         public async Task<string> GetBookingItemsAsync(string UserId)
         {
             string returnresult = "Error";
-            var bookings = await localDatasService.GetAllBookings();
+            var bookings = await localDataService.GetAllBookings();
             foreach (var booking in bookings)
             {
                 try
@@ -214,7 +214,7 @@ namespace ralmemex.Services
                 }
                 catch (Exception e)
                 {
-                    localDatasService.LogError(e.Message);
+                    localDataService.LogError(e.Message);
                     returnresult = "Error";
                 }
             }
@@ -232,7 +232,7 @@ namespace ralmemex.Services
             }
             catch (Exception e)
             {
-                localDatasService.LogError(e.Message);
+                localDataService.LogError(e.Message);
                 returnresult = "Error";
             }
             return returnresult;
@@ -249,7 +249,7 @@ namespace ralmemex.Services
             }
             catch (Exception e)
             {
-                localDatasService.LogError(e.Message);
+                localDataService.LogError(e.Message);
                 returnresult = "Error";
             }
             return returnresult;
@@ -266,7 +266,7 @@ namespace ralmemex.Services
             }
             catch (Exception e)
             {
-                localDatasService.LogError(e.Message);
+                localDataService.LogError(e.Message);
                 returnresult = "Error";
             }
             return returnresult;
@@ -283,7 +283,7 @@ namespace ralmemex.Services
             }
             catch (Exception e)
             {
-                localDatasService.LogError(e.Message);
+                localDataService.LogError(e.Message);
                 returnresult = "Error";
             }
             return returnresult;
@@ -300,7 +300,7 @@ namespace ralmemex.Services
             }
             catch (Exception e)
             {
-                localDatasService.LogError(e.Message);
+                localDataService.LogError(e.Message);
                 return returnresult;
             }
         }
@@ -318,7 +318,7 @@ namespace ralmemex.Services
 
                 if (!response.IsSuccessStatusCode)
                 {
-                    localDatasService.LogError("Fail: User " + username + " login " + DateTime.Now.ToString("dd/MM/yyyy HH:mm"));
+                    localDataService.LogError("Fail: User " + username + " login " + DateTime.Now.ToString("dd/MM/yyyy HH:mm"));
                 }
 
                 var loginresult = JsonConvert.DeserializeObject<ReturnLoginUser>(response.Content.ReadAsStringAsync().Result);
@@ -329,14 +329,14 @@ namespace ralmemex.Services
                     returndata.UserName = loginresult.UserName;
                     returndata.UserId = loginresult.UserId;
                     returndata.LoginStatus = "Success";
-                    localDatasService.LogError("Success: User " + username + " login " + DateTime.Now.ToString("dd/MM/yyyy HH:mm"));
+                    localDataService.LogError("Success: User " + username + " login " + DateTime.Now.ToString("dd/MM/yyyy HH:mm"));
                 }
                 else
                 {
                     returndata.UserName = loginresult.UserName;
                     returndata.UserId = loginresult.UserId;
                     returndata.LoginStatus = "Fail";
-                    localDatasService.LogError("Fail: User " + username + " login " + DateTime.Now.ToString("dd/MM/yyyy HH:mm"));
+                    localDataService.LogError("Fail: User " + username + " login " + DateTime.Now.ToString("dd/MM/yyyy HH:mm"));
                 }
 
                 return returndata;
@@ -347,7 +347,7 @@ namespace ralmemex.Services
                 returndata.UserName = "No Name";
                 returndata.UserId = "No Name";
                 returndata.LoginStatus = "Fail";
-                localDatasService.LogError("Fail: User " + username + " login " + DateTime.Now.ToString("dd/MM/yyyy HH:mm"));
+                localDataService.LogError("Fail: User " + username + " login " + DateTime.Now.ToString("dd/MM/yyyy HH:mm"));
                 return returndata;
             }
 

@@ -61,19 +61,19 @@ public partial class ChecklistPage : ContentPage
     private async void LoadQuestion() {
        // questionCount is used as a zero-based index into the list in the order GetAllChecklist
        // returns it. The label shows Checklistpos, not this index.
-       var team = Checklist
+       var question = Checklist
         .Skip(questionCount)
         .FirstOrDefault();
         // This is null when the list is empty or the index is past the end. In that case
         // checklistposhold keeps its previous value.
-        if (team == null)
+        if (question == null)
         {
             return;
         }
-        checklistposhold = team.Checklistpos;
+        checklistposhold = question.Checklistpos;
 
-        questionCountLabel.Text = "Question "+ team.Checklistpos.ToString()+" : ";
-        questionsText.Text = team.ChecklistTitle;
+        questionCountLabel.Text = "Question "+ question.Checklistpos.ToString()+" : ";
+        questionsText.Text = question.ChecklistTitle;
 
 
 

@@ -286,9 +286,9 @@ public partial class DashboardPage : ContentPage
     {
         var StampLocation = await Geolocation.GetLocationAsync();
 
-        Location Coordinates1 = new Location(profileBreakLat, profileBreakLng); //real pos
+        Location BreakLocation = new Location(profileBreakLat, profileBreakLng); //real pos
 
-        return StampLocation?.CalculateDistance(Coordinates1, DistanceUnits.Kilometers) ?? 0;
+        return StampLocation?.CalculateDistance(BreakLocation, DistanceUnits.Kilometers) ?? 0;
 
     }
 
@@ -483,8 +483,8 @@ public partial class DashboardPage : ContentPage
                 if (worktype == "breakoff")
                 {
                     DateTimeOffset dtpass = DateTime.UtcNow;
-                    var elapsedtest = dtpass - (DateTimeOffset)profile.BreakLength;
-                    double breaktime = elapsedtest.TotalMinutes;
+                    var breakelapsed = dtpass - (DateTimeOffset)profile.BreakLength;
+                    double breaktime = breakelapsed.TotalMinutes;
                     double runningbreak = profile.RunningBreak;
 
                     if (breaktime >= 10 && breaktime <= 20)
@@ -496,8 +496,8 @@ public partial class DashboardPage : ContentPage
                         runningbreak = runningbreak + 20;
                     }
 
-                    var elapsedtest2 = dtpass - (DateTimeOffset)profile.WorkStartedBreak;
-                    double elapsed2 = elapsedtest2.TotalMinutes;
+                    var windowelapsed = dtpass - (DateTimeOffset)profile.WorkStartedBreak;
+                    double windowminutes = windowelapsed.TotalMinutes;
 
                     // Once 20 minutes of credited break have built up, the count starts again and
                     // the driver gets a fresh 300 minute window from now.
@@ -510,7 +510,7 @@ public partial class DashboardPage : ContentPage
                     }
                     else
                     {
-                        double added = 300 - elapsed2;
+                        double added = 300 - windowminutes;
                         profile.NextBreak = dtNow.AddMinutes(added);
                         profile.RunningBreak = runningbreak;
                         _endTime = dtNow.AddMinutes(added);

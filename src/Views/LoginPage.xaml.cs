@@ -36,11 +36,11 @@ public partial class LoginPage : ContentPage
 
         // Only null is rejected before the server call; an empty Username or Password is still
         // sent to the server.
-        ReturnLoginUser loginrespnse = await serverDataService.Login(Username.Text, Password.Text);
+        ReturnLoginUser loginresponse = await serverDataService.Login(Username.Text, Password.Text);
 
         // The exact, case-sensitive string "Success" is the only status treated as a sign-in; any
         // other value shows the failure alert.
-        if (loginrespnse.LoginStatus == "Success")
+        if (loginresponse.LoginStatus == "Success")
         {
             // The flag is stored before the profile is saved, so a failure in GetProfile,
             // InsertProfile or UpdateProfile leaves it set without opening the dashboard.
@@ -50,11 +50,11 @@ public partial class LoginPage : ContentPage
 
             if (localUserInfo == null)
             {
-                await localDataService.InsertProfile(loginrespnse.UserName, loginrespnse.UserId);
+                await localDataService.InsertProfile(loginresponse.UserName, loginresponse.UserId);
             }
             else
             {
-                await localDataService.UpdateProfile(loginrespnse.UserName, loginrespnse.UserId);
+                await localDataService.UpdateProfile(loginresponse.UserName, loginresponse.UserId);
             }
 
             await Shell.Current.GoToAsync("DashboardPage");
