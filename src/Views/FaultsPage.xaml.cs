@@ -29,7 +29,6 @@ public partial class FaultsPage : ContentPage
         serverDataService = serverService;
         localDataService = localService;
 
-
         // The second argument stores DateTime values as ticks, so FaultTime is written in that
         // form.
         _db = new SQLiteConnection(Constants.DatabasePath, true);
